@@ -349,8 +349,8 @@ namespace MyAnimelistRecommender
                 if (value != _SelectedItem)
                 {
                     _SelectedItem = value;
-                    // Raises "SelectedItem", not the property's own name.
-                    base.OnPropertyChanged("SelectedItem");
+                    // Raised under the property's own name, so both ranking lists bound to it follow.
+                    base.OnPropertyChanged("SelectedRecommendation");
                 }
             }
         }

@@ -1,4 +1,5 @@
 using MyAnimelistRecommender.DataObject;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Xunit;
@@ -98,6 +99,18 @@ namespace MyAnimelistRecommender.Tests
             Assert.Equal(new[] { "Alpha", "Beta", "Gamma", "Delta" }, model.AnimeList.Select(a => a.Title));
             AssertSampleRankings(model);
             Properties.Settings.Default.Reset();
+        }
+
+        [Fact]
+        public void SelectedRecommendation_IsAnnouncedUnderItsOwnName()
+        {
+            var model = new Datamodel();
+            var raised = new List<string>();
+            model.PropertyChanged += (s, e) => raised.Add(e.PropertyName);
+
+            model.SelectedRecommendation = new RecommendationGroup();
+
+            Assert.Equal(new[] { "SelectedRecommendation" }, raised);
         }
     }
 }
