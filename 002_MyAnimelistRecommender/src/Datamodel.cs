@@ -141,12 +141,26 @@ namespace MyAnimelistRecommender
             new Thread(() =>
             {
                 HtmlWeb web = new HtmlWeb();
-                HtmlDocument document = web.Load("http://myanimelist.net/animelist/" + UserName + "&status=7&order=0");
+                HtmlNodeCollection nodeCol = null;
+                try
+                {
+                    HtmlDocument document = web.Load("http://myanimelist.net/animelist/" + UserName + "&status=7&order=0");
 
-                HtmlNodeCollection nodeCol = document.DocumentNode.SelectNodes("//body/div/table");
+                    nodeCol = document.DocumentNode.SelectNodes("//body/div/table");
+                }
+                catch (WebException)
+                {
+                }
 
                 bool dropped = false;
                 IsVeryBusy = false;
+                // An unknown user or an unreachable site gives no tables; nothing is saved and Load
+                // is enabled again.
+                if (nodeCol == null)
+                {
+                    IsBusy = false;
+                    return;
+                }
                 // Parsing starts at the fourth table; a category_totals row marks a section end,
                 // and the row after it is checked for the Dropped header.
                 for (int i = 3; i < nodeCol.Count; i++)
@@ -159,7 +173,7 @@ namespace MyAnimelistRecommender
                         // not read.
                         if (dropped)
                             break;
-                        if (nodeCol[i + 1].InnerText.Contains("Dropped"))
+                        if (i + 1 < nodeCol.Count && nodeCol[i + 1].InnerText.Contains("Dropped"))
                             dropped = true;
                         // Skips the totals table and the following header table.
                         i += 2;
@@ -207,7 +221,8 @@ namespace MyAnimelistRecommender
                 }
 
 
-                disp.Invoke(new Action(() => { CalcBestAnime(); }));
+                // Done ends the load here when no title is left to fetch (an empty or all-dropped list).
+                disp.Invoke(new Action(() => { CalcBestAnime(); Done(); }));
 
 
                 // Starts the parallel chains only after the list is complete, so each claims from
@@ -263,9 +278,10 @@ namespace MyAnimelistRecommender
         {
             var a = e.UserState as AsyncAnimeResult;
             // The next download is started before parsing, keeping the client busy; a failed
-            // request throws on e.Result here.
+            // request is not parsed, so its title stays unfinished and nothing is saved.
             DownloadNextRecommendation(a.WebClient);
-            ParseResult(e.Result, a.Anime);
+            if (e.Error == null)
+                ParseResult(e.Result, a.Anime);
         }
 
         void ParseResult(string Html, Anime Anime)
