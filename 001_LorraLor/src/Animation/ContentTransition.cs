@@ -106,7 +106,7 @@ namespace LorraLor.Animation
                 // change would add one more handler to a shared storyboard.
                 EventHandler onCompleted = null;
                 onCompleted =
-                    (param0, param1) =>
+                    (sender, args) =>
                         {
                             fadeOut.Completed -= onCompleted;
                             // The value is read again here rather than captured, so rapid changes
