@@ -38,14 +38,14 @@ namespace MyAnimelistRecommender
         /// </summary>
         private void lbNormal_ScrollChanged(object sender, ScrollChangedEventArgs e)
         {
-            var foo = GetDescendantByType(lbWeighted, typeof(ScrollViewer)) as ScrollViewer;
-            foo.ScrollToVerticalOffset(e.VerticalOffset);
+            var scrollViewer = GetDescendantByType(lbWeighted, typeof(ScrollViewer)) as ScrollViewer;
+            scrollViewer.ScrollToVerticalOffset(e.VerticalOffset);
         }
 
         private void lbWeighted_ScrollChanged(object sender, ScrollChangedEventArgs e)
         {
-            var foo = GetDescendantByType(lbNormal, typeof(ScrollViewer)) as ScrollViewer;
-            foo.ScrollToVerticalOffset(e.VerticalOffset);
+            var scrollViewer = GetDescendantByType(lbNormal, typeof(ScrollViewer)) as ScrollViewer;
+            scrollViewer.ScrollToVerticalOffset(e.VerticalOffset);
         }
 
         
