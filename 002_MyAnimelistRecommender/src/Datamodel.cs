@@ -356,15 +356,15 @@ namespace MyAnimelistRecommender
             }
         }
 
-        private RecommendationGroup _SelectedItem;
+        private RecommendationGroup _SelectedRecommendation;
         public RecommendationGroup SelectedRecommendation
         {
-            get { return _SelectedItem; }
+            get { return _SelectedRecommendation; }
             set
             {
-                if (value != _SelectedItem)
+                if (value != _SelectedRecommendation)
                 {
-                    _SelectedItem = value;
+                    _SelectedRecommendation = value;
                     // Raised under the property's own name, so both ranking lists bound to it follow.
                     base.OnPropertyChanged("SelectedRecommendation");
                 }
