@@ -181,19 +181,19 @@ namespace MyAnimelistRecommender
                     }
 
                     HtmlNode name = val.Descendants("a")
-                     .Where(tr => tr.GetAttributeValue("class", "") == "animetitle")
-                     .SelectMany(tr => tr.Descendants("span"))
+                     .Where(link => link.GetAttributeValue("class", "") == "animetitle")
+                     .SelectMany(link => link.Descendants("span"))
                      .ToArray()[0];
 
                     string uri = val.Descendants("a")
-                     .Where(tr => tr.GetAttributeValue("class", "") == "animetitle")
-                     .Select(tr => tr.GetAttributeValue("href", ""))
+                     .Where(link => link.GetAttributeValue("class", "") == "animetitle")
+                     .Select(link => link.GetAttributeValue("href", ""))
                      .ToArray()[0];
 
 
                     string score = val.Descendants("td")
-                        .Where(tr => tr.GetAttributeValue("width", "") == "45")
-                        .Select(tr => tr.InnerText)
+                        .Where(cell => cell.GetAttributeValue("width", "") == "45")
+                        .Select(cell => cell.InnerText)
                         .ToArray()[0];
 
                     int scoreInt;
@@ -290,14 +290,14 @@ namespace MyAnimelistRecommender
 
             HtmlDocument document = new HtmlDocument();
             document.LoadHtml(Html);
-            HtmlNodeCollection ty = document.DocumentNode.SelectNodes("//body");
+            HtmlNodeCollection bodies = document.DocumentNode.SelectNodes("//body");
 
 
             ObservableCollection<Recommendation> lr = new ObservableCollection<Recommendation>();
-            foreach (HtmlNode node in ty)
+            foreach (HtmlNode node in bodies)
             {
                 var val = node.Descendants("div")
-                    .Where(tr => tr.GetAttributeValue("id", "").Contains("raArea"))
+                    .Where(div => div.GetAttributeValue("id", "").Contains("raArea"))
                     .ToArray();
 
                 foreach (var item in val)
